@@ -1,0 +1,9 @@
+namespace TelemetryClient.Util
+{
+    internal static class Invariants
+    {
+        internal static void Check(bool condition)
+        {
+        }
+    }
+}
