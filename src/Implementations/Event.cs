@@ -29,6 +29,9 @@ namespace TelemetryClient.Implementations
         
         [JsonProperty]
         public IPropertyStore Properties { get; private set; }
+
+        /// <summary> Set by an outlet in a chain to end that chain. </summary>
+        public bool IsDropped { get; set; }
         
         public Event(string name, string container, IOperation parent, Outlet<IEvent> outlet)
         {
@@ -74,6 +77,14 @@ namespace TelemetryClient.Implementations
             _outlet(this);
         }
         
+        /// <summary> A copy with its own copy of the properties. </summary>
+        public ITelemetry Clone()
+        {
+            var clone = (Event)MemberwiseClone();
+            clone.Properties = new PropertyStore(Properties);
+            return clone;
+        }
+
         public override string ToString()
         {
             return $"{nameof(Name)}: {Name}, {nameof(Timestamp)}: {Timestamp}, {nameof(TraceId)}: {TraceId}, {nameof(Id)}: {Id}, {nameof(Parent)}: {Parent}, " +

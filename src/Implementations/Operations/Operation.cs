@@ -55,6 +55,9 @@ namespace TelemetryClient.Implementations.Operations
         [JsonProperty] public DateTimeOffset EndTimestamp { get; private set; }
         [JsonProperty] public IReadOnlyCollection<IEvent> Events => _events;
 
+        /// <summary> Set by an outlet in a chain to end that chain. </summary>
+        public bool IsDropped { get; set; }
+
         public Operation(string name, string container, IOperation parent,
             Outlet<IOperation> outlet, TelemetryOperation operationTelemetry = null)
         {
@@ -116,6 +119,14 @@ namespace TelemetryClient.Implementations.Operations
         public void Collect()
         {
             _outlet(this);
+        }
+
+        /// <summary> A copy that shares children and events but has its own copy of the properties. </summary>
+        public ITelemetry Clone()
+        {
+            var clone = (Operation) MemberwiseClone();
+            clone.Properties = new PropertyStore(Properties);
+            return clone;
         }
 
         public void AddChild(IOperation child)

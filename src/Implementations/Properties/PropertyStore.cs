@@ -14,6 +14,19 @@ namespace TelemetryClient.Implementations.Properties
         [JsonProperty]
         private readonly ConcurrentDictionary<string, IPropertyValue> _attributeStore = new ConcurrentDictionary<string, IPropertyValue>();
         
+        public PropertyStore()
+        {
+        }
+
+        /// <summary> A store holding the same values as the given one. </summary>
+        public PropertyStore(IPropertyStore properties)
+        {
+            foreach (var key in properties.PropertyKeys)
+            {
+                _attributeStore[key] = properties[key];
+            }
+        }
+
         public IPropertyValue this[string attrName]
         {
             get { return _attributeStore[attrName]; }
@@ -47,6 +60,11 @@ namespace TelemetryClient.Implementations.Properties
             }
             return this;
 
+        }
+
+        public void RemovePropertyByKey(string key)
+        {
+            _attributeStore.TryRemove(key, out _);
         }
 
         public string ToJsonString()

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TelemetryClient.Configuration.OutletsConfigurationManager;
 using TelemetryClient.Contracts;
 using TelemetryClient.Contracts.Outlets;
 using TelemetryClient.Implementations.Outlets;
@@ -39,10 +38,10 @@ namespace TelemetryClient.Implementations.Configuration.Model.BuiltinOutlets
                 operation =>
                 { outletsPipeline.Value.ForEach(outletChain => SendOperationToChain(operation.Clone() as Operations.Operation, outletChain)); });
 
-            PushEvent = new Outlet<IEvent>(@event => { outletsPipeline.Value.ForEach(outletChain => SendEventToChain(@event.Clone() as Events.Event, outletChain)); });
+            PushEvent = new Outlet<IEvent>(@event => { outletsPipeline.Value.ForEach(outletChain => SendEventToChain(@event.Clone() as Event, outletChain)); });
         }
 
-        private void SendEventToChain(Events.Event @event, List<IOutlet> outletChain)
+        private void SendEventToChain(Event @event, List<IOutlet> outletChain)
         {
             foreach (var chainedOutlet in outletChain)
             {

@@ -1,5 +1,4 @@
 using System.Linq;
-using TelemetryClient.Configuration.OutletsConfigurationManager;
 using TelemetryClient.Contracts;
 using TelemetryClient.Contracts.Outlets;
 using TelemetryClient.Contracts.Store;

@@ -1,0 +1,9 @@
+namespace TelemetryClient.Implementations.Logging
+{
+    public enum LogLevel
+    {
+        Info,
+        Warn,
+        Error
+    }
+}
