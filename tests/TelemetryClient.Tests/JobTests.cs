@@ -205,12 +205,17 @@ namespace TelemetryClient.Tests
         [Fact]
         public void SensitiveMembersAreRenamedAndHashed()
         {
-            MemoryClient().TrackEvent(new SignedIn { Email = "a@b.c", Plan = "free" });
+            var client = MemoryClient();
+            client.TrackEvent(new SignedIn { Email = "a@b.c", Plan = "free" });
+            client.TrackEvent(new SignedIn { Email = null, Plan = "paid" });
 
-            var record = MemoryOutlet.Items.Single();
+            var record = MemoryOutlet.Items.First();
             var hash = Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes("a@b.c")));
             Assert.Equal(hash, Value(record, "Mail"));
             Assert.DoesNotContain("Email", record.Properties.PropertyKeys);
+            var withoutMail = MemoryOutlet.Items.Last();
+            Assert.Equal("paid", Value(withoutMail, "Plan"));
+            Assert.Equal(Newtonsoft.Json.Linq.JTokenType.Null, ((Newtonsoft.Json.Linq.JToken)withoutMail.Properties["Mail"].RawValue).Type);
         }
 
         [Fact]

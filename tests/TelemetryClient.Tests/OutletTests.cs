@@ -105,7 +105,7 @@ namespace TelemetryClient.Tests
             }
             Assert.Equal(new[] { "inner a", "outer b" }, sent);
 
-            var memory = new MemoryOutlet(new MemoryOutletConfiguration());
+            var memory = new MemoryOutlet();
             memory.SendOperationToNextOutlet(memory, outer);
             new NullOutlet().SendOperationToNextOutlet(memory, outer);
             memory.SendEventToNextOutlet(memory, outer.Events.Single());

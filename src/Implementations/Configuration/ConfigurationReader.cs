@@ -34,7 +34,7 @@ namespace TelemetryClient.Implementations.Configuration {
                 .ForEach(
                     configType => {
                         // The element name is the configuration class name minus "Configuration",
-                        // so FileOutletConfiguration is written as <File>.
+                        // so FileOutletConfiguration is written as <FileOutlet>.
                         xmlAttributes.XmlArrayItems.Add(new XmlArrayItemAttribute(MakeConfigType(configType.Name), configType));
                     });
 

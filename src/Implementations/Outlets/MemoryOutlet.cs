@@ -16,6 +16,7 @@ namespace TelemetryClient.Implementations.Outlets
         public MemoryOutlet()
         {
             Items = new ConcurrentQueue<ITelemetry>();
+            _maxSize = int.MaxValue;
             PushOperation = new Outlet<IOperation>(Export);
             PushEvent = new Outlet<IEvent>(Export);
         }

@@ -19,8 +19,8 @@ namespace TelemetryClient.Implementations.Flatteners.Helpers
 
         public object GetValue(object target)
         {
-            // The value is turned into text with ToString before hashing, so a null value throws.
-            return _baseProvider.GetValue(target).ToString().HashOut();
+            // The value is turned into text with ToString before hashing; a null value stays null.
+            return _baseProvider.GetValue(target)?.ToString().HashOut();
         }
 
         public void SetValue(object target, object value)
