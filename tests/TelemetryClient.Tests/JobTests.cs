@@ -241,7 +241,8 @@ namespace TelemetryClient.Tests
                 Assert.Contains("\"Name\": \"ToTrace\"", trace.Text);
                 Assert.DoesNotContain("ToConsole", trace.Text);
             }
-            Assert.Contains("\"Name\": \"ToFile\"", WaitForFile(FileOutletPath, mark));
+            var line = WaitForFile(FileOutletPath, mark).Split('\n').Single(l => l.Contains(mark));
+            Assert.Equal("ToFile", (string)Newtonsoft.Json.Linq.JObject.Parse(line)["Name"]);
             Assert.Equal("Second", MemoryOutlet.Items.Single().Name);
         }
 
