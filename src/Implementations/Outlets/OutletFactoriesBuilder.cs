@@ -15,12 +15,15 @@ namespace TelemetryClient.Implementations.Outlets
             var configToOutletMappings = BuildOutletConfigToOutletMapping(outletConfigurations);
 
             IReadOnlyDictionary<string, Lazy<IOutlet>> outlets = null;
-            // An outlet that takes an accessor, such as ComposedOutlet, finds the other outlets by name through it.
             return outlets = outletConfigurations.ToDictionary(outletConfig => outletConfig.Name,
-                outletConfig => new Lazy<IOutlet>(() => (IOutlet) (configToOutletMappings[outletConfig.GetType()]
-                    .GetConstructor(new[] {outletConfig.GetType(), typeof(IOutletConstructionAccessor)})?.Invoke(new object[] {outletConfig, new OutletConstructionAccessor(outlets)})
-                    ?? configToOutletMappings[outletConfig.GetType()]
-                    .GetConstructor(new[] {outletConfig.GetType()}).Invoke(new object[] {outletConfig})), false));
+                outletConfig => new Lazy<IOutlet>(() =>
+                {
+                    var outletType = configToOutletMappings[outletConfig.GetType()];
+                    // An outlet that takes an accessor, such as ComposedOutlet, finds the other outlets by name through it.
+                    var accessorConstructor = outletType.GetConstructor(new[] {outletConfig.GetType(), typeof(IOutletConstructionAccessor)});
+                    return (IOutlet) (accessorConstructor?.Invoke(new object[] {outletConfig, new OutletConstructionAccessor(outlets)})
+                        ?? outletType.GetConstructor(new[] {outletConfig.GetType()}).Invoke(new object[] {outletConfig}));
+                }, false));
         }
     
         private Dictionary<Type, Type> BuildOutletConfigToOutletMapping(IEnumerable<OutletConfiguration> outletConfigurations)
