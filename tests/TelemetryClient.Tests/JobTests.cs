@@ -68,19 +68,19 @@ namespace TelemetryClient.Tests
 
         internal static string Value(ITelemetry telemetry, string key) => telemetry.Properties[key].RawValue.ToString();
 
-        internal static string WaitForFile(string path, string text)
+        /// <summary> Reads until the text shows up, for outlets and logs that write on a background worker. </summary>
+        private static string WaitFor(Func<string> read, string text)
         {
-            for (var i = 0; i < 100; i++)
+            var content = "";
+            for (var i = 0; i < 100 && !content.Contains(text); i++)
             {
-                var content = File.Exists(path) ? File.ReadAllText(path) : "";
-                if (content.Contains(text))
-                {
-                    return content;
-                }
                 Thread.Sleep(50);
+                content = read();
             }
-            return File.Exists(path) ? File.ReadAllText(path) : "";
+            return content;
         }
+
+        private static string WaitForFile(string path, string text) => WaitFor(() => File.Exists(path) ? File.ReadAllText(path) : "", text);
 
         private static string ConsoleOf(Action action)
         {
@@ -283,12 +283,7 @@ namespace TelemetryClient.Tests
                 Assert.Contains(missing, trace.Text);
             }
             var folder = Path.Combine(Path.GetTempPath(), "TelemetryClient");
-            var logged = "";
-            for (var i = 0; i < 100 && !logged.Contains(missing); i++)
-            {
-                Thread.Sleep(50);
-                logged = string.Concat(Directory.GetFiles(folder, $"{EntryName}_telemetryclient.log.*").Select(File.ReadAllText));
-            }
+            var logged = WaitFor(() => string.Concat(Directory.GetFiles(folder, $"{EntryName}_telemetryclient.log.*").Select(File.ReadAllText)), missing);
             Assert.Contains("[ERROR]", logged);
             Assert.Contains(missing, logged);
         }
