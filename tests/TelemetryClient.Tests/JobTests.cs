@@ -241,8 +241,13 @@ namespace TelemetryClient.Tests
                 Assert.Contains("\"Name\": \"ToTrace\"", trace.Text);
                 Assert.DoesNotContain("ToConsole", trace.Text);
             }
-            var line = WaitForFile(FileOutletPath, mark).Split('\n').Single(l => l.Contains(mark));
-            Assert.Equal("ToFile", (string)Newtonsoft.Json.Linq.JObject.Parse(line)["Name"]);
+            var reader = new Newtonsoft.Json.JsonTextReader(new StringReader(WaitForFile(FileOutletPath, mark))) { SupportMultipleContent = true };
+            var records = new System.Collections.Generic.List<Newtonsoft.Json.Linq.JObject>();
+            while (reader.Read())
+            {
+                records.Add(Newtonsoft.Json.Linq.JObject.Load(reader));
+            }
+            Assert.Equal("ToFile", (string)records.Single(r => r.ToString().Contains(mark))["Name"]);
             Assert.Equal("Second", MemoryOutlet.Items.Single().Name);
         }
 

@@ -22,7 +22,7 @@ namespace TelemetryClient.Implementations.Outlets
         static void Export<T>(T t)
         {
             var obj = BootstrapOutlets.TransformTelemetryToJObject(t);
-            File.AppendAllText($"{Path.GetTempPath()}/{Assembly.GetEntryAssembly()?.GetName().Name}_telemetry.log", $"{obj.ToString(Newtonsoft.Json.Formatting.None)}{System.Environment.NewLine}");
+            File.AppendAllText($"{Path.GetTempPath()}/{Assembly.GetEntryAssembly()?.GetName().Name}_telemetry.log", $"{obj}{System.Environment.NewLine}");
         }
     }
 }
