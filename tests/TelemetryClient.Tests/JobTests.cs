@@ -275,6 +275,8 @@ namespace TelemetryClient.Tests
             Assert.Equal("Inner", copy.Children.Single().Name);
             Assert.Equal("Clicked", copy.Events.Single().Name);
             Assert.Throws<TelemetryException>(() => serializer.Deserialize("not json"));
+            var otherType = json.Replace("Properties.JsValue,", "Properties.PropertyValue`1[[System.Object, System.Private.CoreLib]],");
+            Assert.Throws<TelemetryException>(() => serializer.Deserialize(otherType));
         }
 
         [Fact]

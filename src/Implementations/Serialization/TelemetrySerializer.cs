@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using TelemetryClient.Contracts;
 using TelemetryClient.Contracts.Exceptions;
 using TelemetryClient.Contracts.Properties;
@@ -18,6 +20,7 @@ namespace TelemetryClient.Implementations.Serialization
             DateFormatHandling = DateFormatHandling.IsoDateFormat,
             DateTimeZoneHandling = DateTimeZoneHandling.Utc,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+            SerializationBinder = new TelemetryTypesBinder(),
         };
 
         public string Serialize(ITelemetry telemetry)
@@ -34,6 +37,31 @@ namespace TelemetryClient.Implementations.Serialization
             catch (Exception e)
             {
                 throw new TelemetryException("Error deserializing telemetry object.", e);
+            }
+        }
+
+        /// <summary>
+        /// Binds only the type names that telemetry is written with: this library's types, and the
+        /// generic collections of them and of strings. Any other type named in the JSON is refused.
+        /// </summary>
+        private class TelemetryTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = base.BindToType(assemblyName, typeName);
+                if (!IsTelemetryType(type))
+                {
+                    throw new JsonSerializationException($"Type {typeName} is not a telemetry type.");
+                }
+                return type;
+            }
+
+            private static bool IsTelemetryType(Type type)
+            {
+                return (type.Assembly == typeof(ITelemetry).Assembly
+                        || type == typeof(string)
+                        || type.IsGenericType && type.Namespace.StartsWith("System.Collections"))
+                       && type.GetGenericArguments().All(IsTelemetryType);
             }
         }
     }
