@@ -159,6 +159,8 @@ namespace TelemetryClient.Tests
             Assert.Contains("ApplicationName", record.Properties.PropertyKeys);
             Assert.Contains("Environment", record.Properties.PropertyKeys);
             Assert.DoesNotContain("Name", record.Properties.PropertyKeys);
+            var userName = SHA256.HashData(Encoding.UTF8.GetBytes(Environment.UserName));
+            Assert.Equal(BitConverter.ToInt32(userName, 0), (int)((Newtonsoft.Json.Linq.JToken)record.Properties["Environment"].RawValue)["UserName"]);
         }
 
         [Fact]
