@@ -17,6 +17,32 @@ namespace TelemetryClient.Tests
     [OutletType(typeof(DropOutlet))]
     public class DropOutletConfiguration : OutletConfiguration
     {
+        public DropRule Rule { get; set; }
+    }
+
+    /// <summary> A nested configuration class that refers to itself and that two outlets share. </summary>
+    public class DropRule
+    {
+        public string Name { get; set; }
+        public DropRule Next { get; set; }
+    }
+
+    [OutletType(typeof(PassOutlet))]
+    public class PassOutletConfiguration : OutletConfiguration
+    {
+        public DropRule Rule { get; set; }
+    }
+
+    /// <summary> Lets everything through. </summary>
+    public class PassOutlet : IOutlet
+    {
+        public PassOutlet(PassOutletConfiguration configuration)
+        {
+        }
+
+        public string Name => "Pass";
+        public Outlet<IOperation> PushOperation => operation => { };
+        public Outlet<IEvent> PushEvent => telemetryEvent => { };
     }
 
     /// <summary> Ends the chain that it stands in. </summary>

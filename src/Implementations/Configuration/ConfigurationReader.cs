@@ -41,10 +41,11 @@ namespace TelemetryClient.Implementations.Configuration {
             XmlAttributeOverrides outletAttrOverrides = new XmlAttributeOverrides();
             outletAttrOverrides.Add(typeof(TelemetryConfiguration), "Outlets", xmlAttributes);
 
+            var alreadyDone = new HashSet<Type>();
             outletConfigTypes.ToList()
                 .ForEach(
                     configType => {
-                        AddXmlPropertyAttributesForType(configType, outletAttrOverrides);
+                        AddXmlPropertyAttributesForTypeWithDuplicateDetection(configType, outletAttrOverrides, alreadyDone);
                     });
 
             var serializer = new XmlSerializer(
@@ -72,8 +73,8 @@ namespace TelemetryClient.Implementations.Configuration {
         }
 
         /// <summary>
-        /// The set stops recursion on types already visited, including cyclic property types; each
-        /// top-level call starts a fresh set.
+        /// The set stops recursion on types already visited, including cyclic property types; Read
+        /// shares one set across all outlet configuration types, so each type is overridden once.
         /// </summary>
         private void AddXmlPropertyAttributesForTypeWithDuplicateDetection(Type type, XmlAttributeOverrides attrOverrides, HashSet<Type> alreadyDone) {
             if (alreadyDone.Contains(type)) {
@@ -100,7 +101,7 @@ namespace TelemetryClient.Implementations.Configuration {
                             var propertyAttributes = new XmlAttributes();
                             propertyAttributes.XmlElements.Add(new XmlElementAttribute());
                             attrOverrides.Add(type, cp.Name, propertyAttributes);
-                            AddXmlPropertyAttributesForType(cp.PropertyType, attrOverrides);
+                            AddXmlPropertyAttributesForTypeWithDuplicateDetection(cp.PropertyType, attrOverrides, alreadyDone);
                         }
                     });
         }
