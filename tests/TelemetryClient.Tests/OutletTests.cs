@@ -114,7 +114,9 @@ namespace TelemetryClient.Tests
             {
                 var caller = Thread.CurrentThread.ManagedThreadId;
                 var worker = 0;
-                BootstrapOutlets.OnBackground<IOperation>(BootstrapOutlets.BackgroundThreaded(), op => { worker = Thread.CurrentThread.ManagedThreadId; done.Set(); })(outer);
+                var background = BootstrapOutlets.BackgroundThreaded();
+                background(() => throw new InvalidOperationException("append failed"));
+                BootstrapOutlets.OnBackground<IOperation>(background, op => { worker = Thread.CurrentThread.ManagedThreadId; done.Set(); })(outer);
                 Assert.True(done.Wait(5000));
                 Assert.NotEqual(caller, worker);
             }

@@ -108,7 +108,15 @@ namespace TelemetryClient.Implementations.Outlets
             };
             var actionBlock = new ActionBlock<System.Action>(action =>
             {
-                action();
+                // A failing action is logged, so that it does not fault the block for the actions after it.
+                try
+                {
+                    action();
+                }
+                catch (System.Exception e)
+                {
+                    Logger.Instance.Error($"[BackgroundThreaded] - caught exception {e}");
+                }
             },options);
             return (action) => { actionBlock.SendAsync(action); };
         }
