@@ -35,7 +35,7 @@ namespace TelemetryClient.OpenTelemetry
             ITelemetry telemetryObject;
             try
             {
-                var jsonOfTelemetryToBeUsed = _config.BeforeDeserialize?.Invoke(telemetry);
+                var jsonOfTelemetryToBeUsed = _config.BeforeDeserialize?.Invoke(telemetry) ?? telemetry;
                 telemetryObject = _telemetrySerializer.Deserialize(jsonOfTelemetryToBeUsed);
             }
             catch (TelemetryException e)
