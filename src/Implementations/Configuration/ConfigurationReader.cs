@@ -68,10 +68,6 @@ namespace TelemetryClient.Implementations.Configuration {
             return configTypeName;
         }
 
-        private void AddXmlPropertyAttributesForType(Type type, XmlAttributeOverrides attrOverrides) {
-            AddXmlPropertyAttributesForTypeWithDuplicateDetection(type, attrOverrides, new HashSet<Type>());
-        }
-
         /// <summary>
         /// The set stops recursion on types already visited, including cyclic property types; Read
         /// shares one set across all outlet configuration types, so each type is overridden once.
