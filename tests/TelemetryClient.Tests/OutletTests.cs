@@ -62,7 +62,7 @@ namespace TelemetryClient.Tests
         [Fact]
         public void ComposedPipelineFiltersAndFormatsPersonalData()
         {
-            var configuration = JobTests.MemoryConfig(
+            var configuration = TelemetryClientTests.MemoryConfig(
                 new PIIFilterOutletConfiguration { Name = "pii" },
                 new PIIFormatterOutletConfiguration { Name = "fmt" },
                 new DropOutletConfiguration { Name = "drop" },
@@ -82,7 +82,7 @@ namespace TelemetryClient.Tests
             foreach (var pair in new[] { items.Take(2), items.Skip(2) })
             {
                 Assert.Equal(new[] { false, true }, pair.Select(item => item.Properties.PropertyKeys.Contains("Email")));
-                Assert.Equal("a@b.c", JobTests.Value(pair.Last(), "Email"));
+                Assert.Equal("a@b.c", TelemetryClientTests.Value(pair.Last(), "Email"));
                 Assert.DoesNotContain(pair, item => item.Properties.PropertyKeys.Contains(Tags.PIITag + "Email"));
             }
         }
@@ -90,7 +90,7 @@ namespace TelemetryClient.Tests
         [Fact]
         public void OutletCombinators()
         {
-            var client = JobTests.MemoryClient();
+            var client = TelemetryClientTests.MemoryClient();
             using (client.StartOperation(new TelemetryOperation { Name = "Outer" }))
             {
                 client.TrackEvent(new TelemetryEvent { Name = "Tick" });

@@ -47,7 +47,7 @@ namespace TelemetryClient.Tests
         protected override void Dispose(bool disposing) { Trace.Listeners.Remove(this); base.Dispose(disposing); }
     }
 
-    public class JobTests
+    public class TelemetryClientTests
     {
         internal static TelemetryConfiguration MemoryConfig(params OutletConfiguration[] more)
         {
