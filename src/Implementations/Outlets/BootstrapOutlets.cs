@@ -72,9 +72,8 @@ namespace TelemetryClient.Implementations.Outlets
                 operationOutlet(op);
                 op.Events.ForEach(eventOutlet.Invoke);
 
-                if (op is ITraceOperation)
+                if (op is ITraceOperation traceOperation)
                 {
-                    var traceOperation = (ITraceOperation) op;
                     traceOperation.Children.ForEach(ComposeOutlets(operationOutlet, eventOutlet).Invoke);
                 }
             };

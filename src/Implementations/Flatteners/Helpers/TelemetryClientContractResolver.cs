@@ -74,8 +74,6 @@ namespace TelemetryClient.Implementations.Flatteners.Helpers
                 jsonProperty.PropertyType = typeof(string);
             }
 
-            var customKey = attribute.StoreKey;
-
             return jsonProperty;
         }
 
