@@ -85,7 +85,7 @@ namespace TelemetryClient.Implementations.Logging
                 return 0;
             }
             
-            return new FileInfo(_currentLogFile).Length;
+            return new FileInfo(file).Length;
         }
         
         private string GetFilenameAndRollIfNeeded()
