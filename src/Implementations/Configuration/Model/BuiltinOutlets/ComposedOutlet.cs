@@ -21,11 +21,11 @@ namespace TelemetryClient.Implementations.Configuration.Model.BuiltinOutlets
     /// <summary> A built-in outlet type that can delegate events and operations to other outlets using pipelines of outlets. </summary>
     public class ComposedOutlet : IOutlet
     {
-        private readonly IOutletConstructionAccessor _constructorAccessor;
+        private readonly IOutletConstructionAccessor _constructionAccessor;
 
         public ComposedOutlet(ComposedOutletConfiguration outletConfiguration, IOutletConstructionAccessor constructionAccessor)
         {
-            _constructorAccessor = constructionAccessor;
+            _constructionAccessor = constructionAccessor;
 
             Name = !string.IsNullOrEmpty(outletConfiguration.Name)
                 ? outletConfiguration.Name
@@ -68,7 +68,7 @@ namespace TelemetryClient.Implementations.Configuration.Model.BuiltinOutlets
         }
 
         private List<IOutlet> GetOutletsChain(string chainedOutletsNames) => chainedOutletsNames.Split('|')
-            .Select(outletName => _constructorAccessor.GetOutletByName(outletName)).ToList();
+            .Select(outletName => _constructionAccessor.GetOutletByName(outletName)).ToList();
 
         public string Name { get; private set; }
 
